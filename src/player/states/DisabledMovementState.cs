@@ -8,14 +8,15 @@ namespace RENTARIA.scripts.player.states;
 public partial class DisabledMovementState : PlayerStateBase
 {
     /// <summary>
-    /// Turns off jumping, horizontal movement and gravity so the player stays frozen in place until
-    /// a reset.
+    /// Turns off jumping, horizontal movement and gravity and stops the body, so the player stays
+    /// frozen in place until a reset.
     /// </summary>
     public override void OnEnter()
     {
         Player.Movement.CanJump = false;
         Player.Movement.CanMoveHorizontally = false;
         Player.Movement.IsGravityEnabled = false;
+        Player.Velocity = Vector2.Zero;
     }
 
     public override void Update(double delta)
