@@ -59,9 +59,10 @@ public static class Input
 
     private static bool Exists(StringName action)
     {
-        if (!Actions.Contains(action))
+        var exists = Actions.Contains(action);
+        if (!exists)
             Console.Error.WriteLine($"ERROR: The InputMap action \"{action}\" doesn't exist.");
-        return Actions.Contains(action);
+        return exists;
     }
 
     public static void ActionPress(StringName action)
