@@ -38,10 +38,9 @@ public partial class MaskManagement : Node
         {
             _equippedMaskSprite2D.FlipH = value;
             Vector2 maskPos = _equippedMaskSprite2D.Position;
-            float maskRotation = _equippedMaskSprite2D.Rotation;
             // Rotation and position are forced to a sign from their absolute values, so setting
             // the same facing twice leaves them unchanged.
-            _equippedMaskSprite2D.Rotation = Mathf.Abs(maskRotation) * (value ? 1 : -1);
+            _equippedMaskSprite2D.Rotation = Mathf.Abs(_equippedMaskSprite2D.Rotation) * (value ? 1 : -1);
             maskPos.X = Mathf.Abs(maskPos.X) * (value ? -1 : 1);
             _equippedMaskSprite2D.Position = maskPos;
         }
